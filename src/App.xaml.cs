@@ -223,6 +223,7 @@ namespace WinUI
         private void InitDependencies()
         {
             kernel.Bind<IReportGenerator>().ToConstant(new ReportGenerator());
+            TinyMapper.Bind<UserResponse, UserModel>();
         }
     }
 }
