@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Threading;
 
 namespace ClientBootstrapper
 {
@@ -21,7 +22,10 @@ namespace ClientBootstrapper
 
             try
             {
-                Process.GetProcessById(int.Parse(args[3])).WaitForExit();
+                Process running = Process.GetProcessById(int.Parse(args[3]));
+
+                while (!running.HasExited)
+                    Thread.Sleep(200);
             }
             catch (ArgumentException)
             {
