@@ -8,7 +8,7 @@ namespace WinUI.Tests
         [Theory]
         [InlineData(" https://example.org/andro ", "https://example.org/andro")]
         [InlineData("localhost", "http://localhost:22133/andro")]
-        [InlineData("10.0.0.5", "http://10.0.0.5:22133/andro")]
+        [InlineData("127.0.0.1", "http://127.0.0.1:22133/andro")]
         [InlineData("server:8080", "http://server:8080/andro")]
         [InlineData(" 2abcDEF_token ", "2abcDEF_token")]
         public void NormalizeServerAddress_TurnsHostsIntoServerUrls(string text, string expected)
