@@ -16,7 +16,6 @@ namespace WinUI.Tests
             string install = Path.Combine(root, "install");
             string zipSource = Path.Combine(root, "package");
             Directory.CreateDirectory(Path.Combine(zipSource, "data"));
-            Directory.CreateDirectory(install);
             Directory.CreateDirectory(Path.Combine(install, "data"));
             File.WriteAllText(Path.Combine(install, "data", "prices.txt"), "old");
             File.WriteAllText(Path.Combine(install, "ClientBootstrapper.exe"), "running");
