@@ -195,7 +195,7 @@ namespace WinUI
         {
             try
             {
-                using (var archive = System.IO.Compression.ZipFile.OpenRead(zipPath))
+                using (var archive = ZipFile.OpenRead(zipPath))
                 {
                     var entry = archive.GetEntry(UpdaterExe);
 

@@ -88,7 +88,7 @@ namespace WinUI.Windows
             catch (Exception ex)
             {
                 // Если список недоступен, окно входа не должно зависать: предлагаем филиал по умолчанию.
-                ComboAffiliate.ItemsSource = new System.Collections.Generic.List<AffiliateModel>
+                ComboAffiliate.ItemsSource = new List<AffiliateModel>
                 {
                     GetFallbackAffiliate()
                 };
@@ -135,7 +135,7 @@ namespace WinUI.Windows
         /// - на домене TelbeLix – всегда TelbeLix (даже если последний раз входили под другим филиалом);
         /// - иначе – последний выбранный филиал (если есть в списке), затем configured AffiliateId, затем TelbeLix на совпадении имени.
         /// </summary>
-        private static Guid GetPreferredAffiliateId(System.Collections.Generic.List<AffiliateModel> affiliates)
+        private static Guid GetPreferredAffiliateId(List<AffiliateModel> affiliates)
         {
             if (ConnectionPresets.IsFenvaNorDomain())
             {
@@ -170,7 +170,7 @@ namespace WinUI.Windows
             return fenvaNor?.Id ?? ConnectionPresets.FenvaNorAffiliateId;
         }
 
-        private static AffiliateModel FindFenvaNor(System.Collections.Generic.List<AffiliateModel> affiliates)
+        private static AffiliateModel FindFenvaNor(List<AffiliateModel> affiliates)
         {
             AffiliateModel fenvaNor = affiliates.FirstOrDefault(x => x.Id == ConnectionPresets.FenvaNorAffiliateId);
 
@@ -209,7 +209,7 @@ namespace WinUI.Windows
         /// </summary>
         private bool ConfirmAffiliateChangeIfNeeded()
         {
-            System.Collections.Generic.List<AffiliateModel> affiliates = ComboAffiliate.Items.Cast<AffiliateModel>().ToList();
+            List<AffiliateModel> affiliates = ComboAffiliate.Items.Cast<AffiliateModel>().ToList();
             Guid preferredId = GetPreferredAffiliateId(affiliates);
             AffiliateModel selected = SelectedAffiliate;
 
