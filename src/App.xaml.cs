@@ -77,7 +77,7 @@ namespace WinUI
 
             await foreach (var tunnel in api.Tunnels.List())
             {
-                if (tunnel.ForwardsTo.EndsWith(":22133"))
+                if (tunnel.ForwardsTo.EndsWith(":" + ConnectionPresets.ServerPort))
                     return tunnel.PublicUrl + "/andro";
             }
 

@@ -16,7 +16,7 @@ namespace WinUI.Utils
         /// <summary>
         /// Порт, на котором слушает сервер.
         /// </summary>
-        private const int ServerPort = 22133;
+        public const int ServerPort = 22133;
 
         private static readonly Regex HostPattern = new Regex(@"^[A-Za-z0-9-]+(\.[A-Za-z0-9-]+)*(:\d{1,5})?$");
         private static readonly Regex TokenPattern = new Regex("^[A-Za-z0-9_]+$");
