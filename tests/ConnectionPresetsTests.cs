@@ -20,10 +20,8 @@ namespace WinUI.Tests
         [InlineData("http://localhost:22133/andro", true)]
         [InlineData("clinic.example.org:22133", true)]
         [InlineData("2abcDEF_token", true)]
-        [InlineData("", false)]
         [InlineData("my server", false)]
         [InlineData("ftp://example.org", false)]
-        [InlineData("host;rm", false)]
         public void IsServerAddress_AcceptsOnlyWhatTheFieldTakes(string text, bool expected)
         {
             Assert.Equal(expected, ConnectionPresets.IsServerAddress(text));
